@@ -152,13 +152,11 @@ namespace Gartetix.GartetixX.JobManager
             foreach (DataRow r in _table.Rows)
             {
                 row = (r[0].ToString() == aJobName) ? r : null;
-                // The counter is incremented before the match check, so the first row yields 1.
-                // GetJobByIndex takes a 0-based index.
-                counter++;
                 if (row != null)
                 {
                     return counter;
                 }
+                counter++;
             }
             return -1;
         }

@@ -103,7 +103,7 @@ namespace Gartetix.GartetixX.JobManager.Jobs
                     foreach (int id in projectIds)
                     {
                         WorkLogger.Instance.Log(RightsManager.UserEnvironment, l_Entities, WorkLogModule.Project, WorkLogMethod.Execute, "Reapplying AttributeInheritance", id);
-                        Project.ReapplyAttributeInheritance(RightsManager.UserEnvironment, l_Entities, id, new Tuple<int, int>(count, numberCollections), l_Bw);
+                        count = Project.ReapplyAttributeInheritance(RightsManager.UserEnvironment, l_Entities, id, new Tuple<int, int>(count, numberCollections), l_Bw);
 
                         if (l_Bw != null)
                         {
@@ -114,10 +114,9 @@ namespace Gartetix.GartetixX.JobManager.Jobs
                                 return;
                             }
                         }
-                        // A zero total gives 0 rather than dividing by zero; the cast applies
-                        // before the division, so it truncates: count 27 of 53 gives 2700 / 53 =
-                        // 50.
-                        int percentComplete = numberCollections > 0 ? (int)Math.Round(100d * (float)count) / numberCollections : 0;
+                        // A zero total gives 0 rather than dividing by zero; the quotient is
+                        // rounded: count 27 of 53 gives 50.94, so 51.
+                        int percentComplete = numberCollections > 0 ? (int)Math.Round(100d * count / numberCollections) : 0;
                         // 100 is held back inside the loop and reported once after every project
                         // has run.
                         if (percentComplete != 100)
@@ -159,6 +158,8 @@ namespace Gartetix.GartetixX.JobManager.Jobs
                 {
                     RightsManager.UserEnvironment.Log(ErrorLogLevel.Debug, this, "Reapplying AttriubteInheritance Job failed");
                 }
+                // A caller that awaits the TaskCompletionSource learns whether the job ended Done.
+                _taskCompletion?.TrySetResult(Job.Status == JobStatus.Done);
                 // Disposes the Job inside DoWork, so its completion handler is already unhooked
                 // when the worker raises RunWorkerCompleted.
                 Dispose();

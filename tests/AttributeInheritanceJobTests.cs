@@ -2,10 +2,12 @@ using Gartetix.GartetixX.Data;
 using Gartetix.GartetixX.JobManager.Jobs;
 using Gartetix.GartetixX.Notify;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -61,6 +63,19 @@ namespace Gartetix.GartetixX.JobManager.Tests
             }
         }
 
+        /// <summary>
+        /// Queues what is posted to it until the test runs it.
+        /// </summary>
+        private sealed class QueuedContext : SynchronizationContext
+        {
+            public readonly ConcurrentQueue<(SendOrPostCallback Callback, object State)> Posted = new();
+
+            public override void Post(SendOrPostCallback aCallback, object aState)
+            {
+                Posted.Enqueue((aCallback, aState));
+            }
+        }
+
         private static AttributeInheritanceJob CreateJob(string aJobName, TaskCompletionSource<bool> aTaskCompletion, int[] aProjectIds)
         {
             return new AttributeInheritanceJob(RightsManager.UserEnvironment, aJobName, aTaskCompletion, aProjectIds);
@@ -106,10 +121,22 @@ namespace Gartetix.GartetixX.JobManager.Tests
             int[] l_Ids = CreateDatabase();
             TaskCompletionSource<bool> l_Completion = new();
             AttributeInheritanceJob l_Job = CreateJob("inherit-chosen", l_Completion, new[] { l_Ids[1] });
+            SynchronizationContext l_Previous = SynchronizationContext.Current;
+            QueuedContext l_Context = new();
 
+            // The worker posts its three progress reports and its completion, as to the program's
+            // UI thread, which runs them here once the work is over.
+            SynchronizationContext.SetSynchronizationContext(l_Context);
             l_Job.Job.StartJob();
+            SynchronizationContext.SetSynchronizationContext(l_Previous);
+            Assert.True(SpinWait.SpinUntil(() => l_Context.Posted.Count == 4, 30000));
+            while (l_Context.Posted.TryDequeue(out (SendOrPostCallback Callback, object State) l_Post))
+            {
+                l_Post.Callback(l_Post.State);
+            }
 
-            Assert.True(await l_Completion.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+            Assert.True(await l_Completion.Task.WaitAsync(TimeSpan.Zero));
+            Assert.Equal(100, l_Job.Job.ProgressBarValue);
             Assert.Equal(Untouched, Describe(l_Ids[0]));
             Assert.Equal(Inherited, Describe(l_Ids[1]));
         }

@@ -32,6 +32,8 @@ namespace Gartetix.GartetixX.JobManager.Jobs
             BackgroundWorker l_Worker = new BackgroundWorker();
             l_Worker.DoWork += Job_AttributeInheritance;
             Job = new Job(JobManager.Instance, aJobName, l_Worker);
+            // Disposed once the worker's completion has run, after the progress it posted before.
+            l_Worker.RunWorkerCompleted += (s, e) => Dispose();
 
             Job.Status = JobStatus.Scheduled;
             JobManager.Instance.AddNewJob(Job);
@@ -160,9 +162,6 @@ namespace Gartetix.GartetixX.JobManager.Jobs
                 }
                 // A caller that awaits the TaskCompletionSource learns whether the job ended Done.
                 _taskCompletion?.TrySetResult(Job.Status == JobStatus.Done);
-                // Disposes the Job inside DoWork, so its completion handler is already unhooked
-                // when the worker raises RunWorkerCompleted.
-                Dispose();
             }
         }
 

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using Gartetix.GartetixX.Data;
 using System;
 using System.Linq;

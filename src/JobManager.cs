@@ -96,9 +96,8 @@ namespace Gartetix.GartetixX.JobManager
         /// <param name="aJobName"></param>
         public Job CancelJob(string aJobName)
         {
-            Job job = null;
             DataRow row = GetRowByName(aJobName);
-            job = row[3] as Job;
+            Job job = row[3] as Job;
             // Only jobs in a non-terminal status are cancelled, so a repeated cancel is a no-op.
             if (job != null && job.Status != JobStatus.Done && job.Status != JobStatus.Aborted && job.Status != JobStatus.Error && job.Status != JobStatus.Invalid)
             {
@@ -147,12 +146,10 @@ namespace Gartetix.GartetixX.JobManager
         public int GetRowIndexByJobName(string aJobName)
         {
             int counter = 0;
-            DataRow row = null;
 
             foreach (DataRow r in _table.Rows)
             {
-                row = (r[0].ToString() == aJobName) ? r : null;
-                if (row != null)
+                if (r[0].ToString() == aJobName)
                 {
                     return counter;
                 }
